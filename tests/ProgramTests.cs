@@ -40,9 +40,14 @@ namespace DemoConversionEX.Tests
 				};
 				process.BeginOutputReadLine();
 				Assert.True(asked.WaitOne(30000), "The program did not ask for ESC.");
-				process.StandardInput.Write("\x1b");
-				process.StandardInput.Flush();
-				Assert.True(process.WaitForExit(10000), "ESC did not end the program.");
+				// Mono's console may take the first ESC as the start of a terminal's reply, so ESC is pressed
+				// again until the program ends.
+				for (int i = 0; i < 20 && !process.WaitForExit(500); i++)
+				{
+					process.StandardInput.Write("\x1b");
+					process.StandardInput.Flush();
+				}
+				Assert.True(process.HasExited, "ESC did not end the program.");
 				process.WaitForExit();
 			}
 			return output.ToString();
