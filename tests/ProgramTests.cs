@@ -26,7 +26,7 @@ namespace DemoConversionEX.Tests
 			start.EnvironmentVariables["TERM"] = "xterm";
 			start.EnvironmentVariables.Remove("CAMERA_SCENE");
 			foreach (string setting in settings)
-				start.EnvironmentVariables[setting.Split('=')[0]] = setting.Split('=')[1];
+				start.EnvironmentVariables[setting.Remove(setting.IndexOf('='))] = setting.Substring(setting.IndexOf('=') + 1);
 
 			StringBuilder output = new StringBuilder();
 			ManualResetEvent asked = new ManualResetEvent(false);
