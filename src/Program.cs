@@ -12,11 +12,10 @@ namespace DemoConversionEX
 	{
 		static void Main(string[] args)
 		{
+			IntPtr hCamera = IntPtr.Zero;
 			try
 			{
-				// Any failing call from here on jumps to the catch blocks, which skip the
-				// CameraClose below.
-				IntPtr hCamera = api.CameraOpen(1);
+				hCamera = api.CameraOpen(1);
 
 				//== CONVERSION SETTINGS =======================================
 				//
@@ -95,7 +94,8 @@ namespace DemoConversionEX
 				api.SaveImageEx(hCamera, imgSize, LucamPixelFormat.PIXELFORMAT8, convertedFrameBuffer, "gray8.bmp");
 
 				// Load the bitmap back into this program to validate its format and that it's not an empty file...
-				Image gray8img = Image.FromFile("gray8.bmp");
+				// Each loaded image is disposed, and its file let go, when its block ends.
+				using Image gray8img = Image.FromFile("gray8.bmp");
 				// Each saved file is checked the same way: a non-empty size, the expected
 				// container format, the frame's width and height, and the expected System.Drawing
 				// pixel format. The first failed check throws, and the later files are not made.
@@ -124,7 +124,7 @@ namespace DemoConversionEX
 				// next conversion overwrites it.
 				api.SaveImageEx(hCamera, imgSize, LucamPixelFormat.PIXELFORMAT24, convertedFrameBuffer, "rgb24.bmp");
 
-				Image rgb24img = Image.FromFile("rgb24.bmp");
+				using Image rgb24img = Image.FromFile("rgb24.bmp");
 				if (rgb24img.Size.IsEmpty)
 					throw new Exception("rgb24.bmp is empty.");
 
@@ -146,7 +146,7 @@ namespace DemoConversionEX
 				api.ConvertFrameToRgb32Ex(hCamera, convertedFrameBuffer, rawFrameBuffer, imgFormat, convParams);
 				api.SaveImageEx(hCamera, imgSize, LucamPixelFormat.PIXELFORMAT32, convertedFrameBuffer, "rgb32.bmp");
 
-				Image rgb32img = Image.FromFile("rgb32.bmp");
+				using Image rgb32img = Image.FromFile("rgb32.bmp");
 				if (rgb32img.Size.IsEmpty)
 					throw new Exception("rgb32.bmp is empty.");
 
@@ -176,9 +176,7 @@ namespace DemoConversionEX
 					// Save a Tiff file
 					api.SaveImageEx(hCamera, imgSize, LucamPixelFormat.PIXELFORMAT16, convertedFrameBuffer, "gray16.tif");
 
-					// Image.FromFile keeps the file open, and these images are not disposed within
-					// this method.
-					Image gray16img = Image.FromFile("gray16.tif");
+					using Image gray16img = Image.FromFile("gray16.tif");
 
 					if (gray16img.Size.IsEmpty)
 						throw new Exception("gray16.tif is empty.");
@@ -203,7 +201,7 @@ namespace DemoConversionEX
 					api.ConvertFrameToRgb48Ex(hCamera, convertedFrameBuffer, rawFrameBuffer, imgFormat, convParams);
 					api.SaveImageEx(hCamera, imgSize, LucamPixelFormat.PIXELFORMAT48, convertedFrameBuffer, "rgb48.tif");
 
-					Image rgb48img = Image.FromFile("rgb48.tif");
+					using Image rgb48img = Image.FromFile("rgb48.tif");
 
 					if (rgb48img.Size.IsEmpty)
 						throw new Exception("rgb48.tif is empty.");
@@ -225,6 +223,7 @@ namespace DemoConversionEX
 
 				// Close the camera.
 				api.CameraClose(hCamera);
+				hCamera = IntPtr.Zero;
 
 				// This line is reached only when every conversion and every file check has passed.
 				Console.WriteLine("Operations complete");
@@ -241,6 +240,10 @@ namespace DemoConversionEX
 			}
 			finally
 			{
+				// A failed step leaves the camera open, so it is closed here.
+				if (hCamera != IntPtr.Zero)
+					api.CameraClose(hCamera);
+
 				Console.WriteLine("Press ESC key to exit");
 				// A default ConsoleKeyInfo has no Escape key, so the loop always runs at least
 				// once, polling KeyAvailable until ESC is pressed.
