@@ -25,7 +25,7 @@ namespace DemoConversionEX
 
 				LucamConversionParams convParams = new LucamConversionParams(
 					(LucamDemosaicMethod)api.GetProperty(hCamera, LucamProperty.DEMOSAICING_METHOD),
-					(LucamCorrectionMatrix)(int)api.GetProperty(hCamera, LucamProperty.CORRECTION_MATRIX),
+					(LucamCorrectionMatrix)api.GetProperty(hCamera, LucamProperty.CORRECTION_MATRIX),
 					false,
 					false,
 					0.0f,
