@@ -45,7 +45,7 @@ namespace DemoConversionEX
 				// bits: bit 0 turns on FlipX and bit 1 turns on FlipY, and both can be set at
 				// once.
 				if (((ulong)flip & 1) != 0)
-				convParams.FlipX = true;
+					convParams.FlipX = true;
 
 				if (((ulong)flip & 2) != 0)
 					convParams.FlipY = true;
